@@ -8,11 +8,7 @@ public static class Regles
 {
     // Les modèles des boulets ajoutés par ValheimRAFT.
     public const string BouletPlein = "ValheimVehicles_Cannonball_Solid_Projectile";
-    /// <summary>
-    /// Both model names go through Numero, so a single wrong character gives a number that never
-    /// matches anything and leaves that cannonball without a readable name.
-    /// </summary>
-    public const string BouletExplosif = "ValheimVehiclesCannonball_Explosive_Projectile";
+    public const string BouletExplosif = "ValheimVehicles_Cannonball_Explosive_Projectile";
 
     /// <summary>
     /// Computed once at type load, so NomConnu only compares integers.
